@@ -8,74 +8,8 @@ using Zorro.Core;
 
 namespace RandomZombieCosmetics
 {
-    // BepInEx Plugin to initialize Harmony patches for randomizing NPC zombie cosmetics
-    [BepInPlugin("com.local.RandomZombieCosmetics", "Random Zombie Cosmetics", "1.4.0")]
-    public class RandomZombieCosmeticsPlugin : BaseUnityPlugin
+    public static partial class MushroomZombieCosmeticsPatch
     {
-        private void Awake()
-        {
-            var harmony = new Harmony("com.local.RandomZombieCosmetics");
-            harmony.PatchAll();
-            Logger.LogInfo("Random Zombie Cosmetics loaded!");
-        }
-    }
-
-    // Patch for when RPC_SetOutfit is triggered on a MushroomZombie
-    [HarmonyPatch(typeof(MushroomZombie), "RPC_SetOutfit")]
-    public static class MushroomZombieCosmeticsPatch
-    {
-        [HarmonyPostfix]
-        public static void Postfix(MushroomZombie __instance)
-        {
-            try
-            {
-                if (__instance == null || !__instance.isNPCZombie)
-                    return;
-
-                Character character = __instance.GetComponent<Character>();
-                if (character == null || character.refs == null)
-                    return;
-
-                CharacterCustomization customization = character.refs.customization;
-                if (customization == null || customization.refs == null)
-                    return;
-
-                Customization cosmetics = Singleton<Customization>.Instance;
-                if (cosmetics == null)
-                    return;
-
-                CustomizationRefs refs = customization.refs;
-
-                // Use the character's ViewID to ensure consistency across network clients
-                int viewId = __instance.photonView != null ? __instance.photonView.ViewID : 0;
-                
-                // 1. Randomize Fit (Outfit)
-                ApplyRandomFit(refs, cosmetics, viewId);
-
-                // 2. Randomize Hat
-                ApplyRandomHat(refs, cosmetics, viewId);
-
-                // 3. Randomize Third Eye / Accessory
-                ApplyRandomAccessory(refs, cosmetics, viewId);
-
-                // 4. Randomize Ascent Sash
-                ApplyRandomSash(refs, cosmetics, viewId);
-
-                // 5. Randomize Medal
-                ApplyRandomMedal(refs, cosmetics, viewId);
-
-                // 6. Randomize Skin Color
-                ApplyRandomSkinColor(refs, cosmetics, viewId);
-
-                // 7. Randomize Mouth
-                ApplyRandomMouth(refs, cosmetics, viewId);
-            }
-            catch (Exception ex)
-            {
-                Debug.LogError("[RandomZombieCosmetics] Error applying cosmetics: " + ex.ToString());
-            }
-        }
-
         private static void ApplyRandomFit(CustomizationRefs refs, Customization cosmetics, int viewId)
         {
             if (refs.mainRenderer == null || refs.mainRendererShadow == null || cosmetics.fits == null)
@@ -342,12 +276,6 @@ namespace RandomZombieCosmetics
             refs.mouthRenderer.material.SetTexture(CharacterCustomization.MainTex, cosmetics.mouths[chosenIndex].texture);
 
             Debug.Log("[RandomZombieCosmetics] Applied mouth index " + chosenIndex + ", ViewID: " + viewId);
-        }
-
-        private static void SetActive(Renderer renderer, bool active)
-        {
-            if (renderer != null)
-                renderer.gameObject.SetActive(active);
         }
 
         private static int SelectIndex(int viewId, int count, int salt)

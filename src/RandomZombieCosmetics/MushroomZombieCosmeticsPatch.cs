@@ -25,7 +25,7 @@ namespace RandomZombieCosmetics;
 /// so whatever it writes replaces the game's choice.
 /// </summary>
 [HarmonyPatch(typeof(MushroomZombie), "RPC_SetOutfit")]
-public static class MushroomZombieCosmeticsPatch
+public static partial class MushroomZombieCosmeticsPatch
 {
     /// <summary>
     /// The chances are percentages checked cumulatively on a 0–99 roll: skeleton below 20, chubby
