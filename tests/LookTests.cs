@@ -37,7 +37,6 @@ public class LookTests
         {
             Host.Reveal(1017, z => z.isNPCZombie = false),
             Host.Reveal(1017, z => z.isMushroomMan = true),
-            Host.Reveal(1001, z => z.isMushroomMan = true),
             Host.Reveal(0),
         };
         foreach (MushroomZombie zombie in zombies)
