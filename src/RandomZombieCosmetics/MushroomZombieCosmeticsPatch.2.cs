@@ -1,10 +1,6 @@
-using BepInEx;
-using HarmonyLib;
-using Photon.Pun;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Zorro.Core;
 
 namespace RandomZombieCosmetics
 {
