@@ -279,8 +279,8 @@ namespace RandomZombieCosmetics
             if (count <= 0)
                 return 0;
 
-            uint shiftedId = (uint)(viewId * 0x18D ^ salt);
-            return (int)(shiftedId % (uint)count);
+            uint hashedId = (uint)(viewId * 0x18D ^ salt);
+            return (int)(hashedId % (uint)count);
         }
     }
 }
