@@ -116,7 +116,7 @@ public static class MushroomZombieColorizer
     /// indices; only vertices used by a valid triangle are counted. Example: triangles (0,1,2) and
     /// (3,4,5) leave roots 0 and 3, so the result is 2.
     /// </summary>
-    private static int ColorMeshIslands(
+    private static int CountMeshIslands(
         Mesh mesh,
         System.Random random)
     {
