@@ -67,7 +67,7 @@ public class ChubbyZombieMarker : MonoBehaviour { }
 namespace RandomZombieCosmetics
 {
     [HarmonyPatch(typeof(MushroomZombieBiteCollider), "OnTriggerEnter")]
-    public static class ZombieBiteCollider
+    public static class ZombieBitePatch
     {
         /// <summary>
         /// Chicken-bite hunger is 0.45 spread over 60 seconds. HungerDuration also serves as the
