@@ -10,6 +10,7 @@ using System;
 using HarmonyLib;
 using Photon.Pun;
 using UnityEngine;
+using static RandomZombieCosmetics.MushroomZombieCosmeticsPatch;
 
 [HarmonyPatch(typeof(MushroomZombie), "FadeInRenderers")]
 public static class MushroomZombieSkeletonRevealPatch
@@ -54,7 +55,7 @@ public static class MushroomZombieSkeletonRevealPatch
             // ---------------------------------------------------
             // SKELETON / 20%
             // ---------------------------------------------------
-            if (roll < 20)
+            if (roll < SkeletonChance)
             {
                 // All three skeleton references must exist. If any is missing, neither the look
                 // nor the marker is set, and this zombie's bites stay as the game makes them.
@@ -72,7 +73,7 @@ public static class MushroomZombieSkeletonRevealPatch
             // ---------------------------------------------------
             // CHUBBY / 10%
             // ---------------------------------------------------
-            else if (roll < 30)
+            else if (roll < SkeletonChance + ChubbyChance)
             {
                 RandomZombieCosmetics.MushroomZombieCosmeticsPatch.ApplyChubby(
                     character,
@@ -84,7 +85,7 @@ public static class MushroomZombieSkeletonRevealPatch
             // ---------------------------------------------------
             // CHICKEN / 5%
             // ---------------------------------------------------
-            else if (roll < 35)
+            else if (roll < SkeletonChance + ChubbyChance + ChickenChance)
             {
                 RandomZombieCosmetics.MushroomZombieCosmeticsPatch.ApplyChicken(
                     character,
