@@ -49,7 +49,7 @@ public static partial class MushroomZombieCosmeticsPatch
 
         try
         {
-            if (__instance == null || !__instance.isNPCZombie)
+            if (!__instance.isNPCZombie)
             {
                 return;
             }
@@ -294,8 +294,7 @@ public static partial class MushroomZombieCosmeticsPatch
         // animatorMushroomMan. The animator is swapped only when that value really is a
         // RuntimeAnimatorController.
         FieldInfo mushroomManField = AccessTools.Field(typeof(MushroomZombie), "animatorMushroomMan");
-        object rawMushroomManController = mushroomManField?.GetValue(zombie);
-        RuntimeAnimatorController mushroomManController = rawMushroomManController as RuntimeAnimatorController;
+        RuntimeAnimatorController mushroomManController = mushroomManField?.GetValue(zombie) as RuntimeAnimatorController;
         if (mushroomManController != null)
         {
             character.refs.animator.runtimeAnimatorController = mushroomManController;
@@ -489,7 +488,7 @@ public static partial class MushroomZombieCosmeticsPatch
             refs.accessoryRenderer.material.SetTexture(CharacterCustomization.MainTex, chosen.texture);
             // In Unity, a lower render queue draws earlier. 3007 places the accessory under the
             // eyes when drawUnderEye is set, and 3009 places it over them.
-            refs.accessoryRenderer.material.renderQueue = (chosen.drawUnderEye) ? 3007 : 3009;
+            refs.accessoryRenderer.material.renderQueue = chosen.drawUnderEye ? 3007 : 3009;
             refs.accessoryEnabled = true;
             if (refs.thirdEye != null)
             {
