@@ -47,8 +47,6 @@ public static class MushroomZombieColorizer
         MaterialPropertyBlock block =
             new MaterialPropertyBlock();
 
-        int coloredIslands = 0;
-
         foreach (GameObject island in zombie.mushroomVisuals)
         {
             // Skipped objects and objects without renderers draw no random numbers, so the colours
@@ -85,10 +83,7 @@ public static class MushroomZombieColorizer
                     continue;
                 }
 
-                Material[] mats =
-                    renderer.sharedMaterials;
-
-                foreach (Material mat in mats)
+                foreach (Material mat in renderer.sharedMaterials)
                 {
                     InspectShader(mat);
                 }
@@ -106,8 +101,6 @@ public static class MushroomZombieColorizer
                     spotColor);
                 renderer.SetPropertyBlock(block);
             }
-
-            coloredIslands++;
         }
     }
 
